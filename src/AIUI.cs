@@ -454,7 +454,7 @@ public class AIUI : MonoBehaviour
     }
 
     private SpriteRenderer lastRend;
-    private string spriteName;
+    private string spriteName = "";
     /// <summary>
     /// Sets a single renderer as the target; the dropdown is changed first because its change
     /// listener clears the target, and the later clear and assignment leave this one set.

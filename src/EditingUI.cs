@@ -177,6 +177,8 @@ public class EditingUI : MonoBehaviour
         uploader.onClick.AddListener(() =>
         {
         });
+
+        InitEditItemObjects();
     }
 
     private void OnCategoryButtonClick(string categoryName)
@@ -378,8 +380,6 @@ public class EditingUI : MonoBehaviour
        var poolIndex = obj.poolIndex;
        var objectIndex = obj.objectIndex;
         // send to editor
-            MouseEditor.getInstance.SelectObject(poolIndex, objectIndex);
-
         if (obj.isProp)
         {
                 MouseEditor.getInstance.SelectObject(poolIndex, objectIndex);

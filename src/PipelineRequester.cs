@@ -146,24 +146,18 @@ public class PipelineRequester : MonoBehaviour
                 aiui.nextButton.onClick.AddListener(() => 
                 {
                     if (generatingNow) return;
+                    // Skips pools already generated through their own buttons.
+                    while (generatedIs.Contains(currentPool + 1))
+                        currentPool++;
                     // poolsLength stays -1 until init runs in step-by-step mode, so Next does
-                    // nothing before that.
-                    if(currentPool < poolsLength)
+                    // nothing before that, nor after the last pool.
+                    if(currentPool + 1 < poolsLength)
                     {
-                        // Skips pools already generated through their own buttons. If the skip
-                        // reaches the last pool, the increment below can step past
-                        // objectPools.Count.
-                        while (generatedIs.Contains(currentPool + 1))
-                            currentPool++;
-
                         currentPool++;
                         aiui.currentText.text = "Generating: " + objectPools[currentPool].data.name;
                         objectPools[currentPool].GenerateTextures(!string.IsNullOrEmpty(input.text) ? 
                             input.text + " " + objectPools[currentPool].data.name : "");
                     }
-                    // A second increment after each generation means consecutive Next presses
-                    // advance the index by two.
-                    currentPool++;
                 });
                 for (int i = 0; i < objectPools.Count; i++)
                 {

@@ -81,7 +81,7 @@ public class SyncEditing : NetworkBehaviour
                 Mathf.FloorToInt(y / 0.16f) +
                 1);
             WorldBuilder.getInstance.currentBiome.SetProp(go.name, go.transform.position.x, go.transform.position.y,
-                go.GetComponent<SpriteRenderer>().sortingOrder, addCollider, EditingUI.getInstance.getSpriteId);
+                go.GetComponent<SpriteRenderer>().sortingOrder, addCollider, spriteId);
             WorldBuilder.getInstance.currentBiome.AddProp(go);
         }
     }

@@ -1,0 +1,5 @@
+public interface IBiome
+{
+    void Init();
+    int getMaxY();
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a placeable prop.
+/// </summary>
+public class Prop : MonoBehaviour
+{
+}

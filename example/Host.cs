@@ -99,6 +99,8 @@ public static class Host
         Console.WriteLine(Path(g) + ": " + (g.activeInHierarchy ? "active" : "inactive") + " at " + g.transform.position
             + (text != null ? " text \"" + text.Replace("\n", "\\n") + "\"" : "")
             + (sprite ? " sprite " + (string.IsNullOrEmpty(sprite.name) ? "#" + sprite.GetHashCode() : sprite.name) + " " + sprite.texture.width + "x" + sprite.texture.height : "")
+            + (g.GetComponent<EditItemObject>() is EditItemObject e && e ? " item " + e._name : "")
+            + (g.GetComponent<Image>() is Image i && i ? " color " + i.color : "")
             + (g.GetComponent<Toggle>() is Toggle t && t ? " isOn " + t.isOn : "")
             + (g.GetComponent<TMP_Dropdown>() is TMP_Dropdown d && d ? " value " + d.value + " of " + string.Join("|", d.options.Select(o => o.text)) : "")
             + (g.GetComponent<SpriteRenderer>() is SpriteRenderer r && r ? " order " + r.sortingOrder : ""));

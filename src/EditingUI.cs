@@ -70,14 +70,14 @@ public class EditingUI : MonoBehaviour
         getInstance = this;
     }
     /// <summary>
-    /// Returns (-1,-1) when nothing is selected; custom sprites also report (-1,-1), so callers
-    /// cannot tell them apart from "no selection" by these numbers alone.
+    /// Returns (-1,-1) when nothing or a tile is selected; custom sprites also report (-1,-1), so
+    /// callers cannot tell them apart from "no selection" by these numbers alone.
     /// </summary>
     public (int i, int j) getSelectedItemIJ
     {
         get
         {
-            if(selectedObj == null) return (-1,-1);
+            if(selectedObj == null || !selectedObj.isProp) return (-1,-1);
             else return (selectedObj.poolIndex, selectedObj.objectIndex);
         }
     }

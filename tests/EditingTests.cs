@@ -58,6 +58,21 @@ public class EditingTests : HostTest
     }
 
     [Fact]
+    public void CustomSpriteItemsArePlacedWithTheirStoredSprite()
+    {
+        Scene();
+        string id = null;
+        AIDB.getInstance.SaveSprite("1234", "data:image/png;base64," + System.Convert.ToBase64String(ServicesApp.Png(24, 12, "custom")), 1, 24, 12, s => id = s.id);
+        Engine.Settle();
+        EditingUI.getInstance.InitEditItemObjects();
+        Engine.Settle();
+        Do("choose EditingUI/dropdown 1", "press " + id, "click 7.5 1");
+        var placed = Assert.Single(Object.FindObjectsOfType<Prop>(), p => p.name == "Custom(Clone)" && !p.transform.parent).GetComponent<SpriteRenderer>();
+        Assert.Equal((24, 12), (placed.sprite.texture.width, placed.sprite.texture.height));
+        Assert.Equal(id, Assert.Single(Map.props, p => p.loc.x == 7.5f).customSpriteId);
+    }
+
+    [Fact]
     public void ToolButtonsHighlightTheChosenToolAndRestoreTheLastOne()
     {
         Scene();

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -33,12 +34,12 @@ public class ServicesTests : HostTest
     }
 
     [Fact]
-    public void SpriteGeneratorListsTheOwnersAvatarsAndSelectsTheClickedOne()
+    public async Task SpriteGeneratorListsTheOwnersAvatarsAndSelectsTheClickedOne()
     {
         using var http = new HttpClient();
         for (int i = 0; i < 2; i++)
-            http.PostAsync(ServicesUrl + "https://spritesheet-holder.velverex.studio/avatar",
-                new FormUrlEncodedContent(new Dictionary<string, string> { ["owner"] = "1234", ["data"] = "avatar " + i })).Result.EnsureSuccessStatusCode();
+            (await http.PostAsync(ServicesUrl + "https://spritesheet-holder.velverex.studio/avatar",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["owner"] = "1234", ["data"] = "avatar " + i }))).EnsureSuccessStatusCode();
         Scene();
         var buttons = Host.Find("SpriteGenerator").GetComponentsInChildren<AvatarButton>();
         Assert.True(buttons.Length >= 2);

@@ -181,7 +181,7 @@ namespace UnityEngine
         {
             for (var t = from.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType))
                         f.SetValue(to, Map(f.GetValue(from), map));
         }
 

@@ -10,8 +10,6 @@ namespace TMPro
         public string text = "";
     }
 
-    public class TextMeshProUGUI : TMP_Text { }
-
     public class TMP_InputField : Behaviour
     {
         public class OnChangeEvent : UnityEvent<string> { }

@@ -131,7 +131,7 @@ namespace UnityEngine
         {
             while (co.stack.Count > 0)
             {
-                if (co.waitingFor is AsyncOperation op && !op.isDone || co.waitingFor is Coroutine c && !c.done) return;
+                if (co.waitingFor is AsyncOperation op && !op.isDone) return;
                 co.waitingFor = null;
                 var top = co.stack.Peek();
                 bool moved;

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero => new Vector2(0, 0);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
         public void Normalize() { var m = magnitude; if (m > 1e-5f) { x /= m; y /= m; } else x = y = 0; }
@@ -47,7 +46,6 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 min, max;
-        public Vector3 center => (min + max) * 0.5f;
         public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
     }
 
@@ -61,9 +59,6 @@ namespace UnityEngine
     {
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
         public static float Abs(float f) => MathF.Abs(f);
-        public static bool Approximately(float a, float b) => MathF.Abs(a - b) < 1e-5f;
-        public static int Clamp(int v, int min, int max) => Math.Clamp(v, min, max);
-        public static float Clamp(float v, float min, float max) => Math.Clamp(v, min, max);
     }
 
     public static class Random

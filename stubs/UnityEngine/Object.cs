@@ -23,7 +23,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Component =>
             Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
         public static T FindObjectOfType<T>() where T : Component => FindObjectsOfType<T>().FirstOrDefault();
-        public override string ToString() => name;
     }
 
     public class ScriptableObject : Object

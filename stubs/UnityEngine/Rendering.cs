@@ -104,6 +104,5 @@ namespace UnityEngine.Tilemaps
         public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out var t) ? t : null;
         public void ClearAllTiles() => cells.Clear();
         public Vector3Int WorldToCell(Vector3 p) => new Vector3Int(Mathf.FloorToInt(p.x / cellSize.x), Mathf.FloorToInt(p.y / cellSize.y), 0);
-        public Vector3 CellToWorld(Vector3Int c) => new Vector3(c.x * cellSize.x, c.y * cellSize.y, 0);
     }
 }

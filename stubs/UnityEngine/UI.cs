@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T>> listeners = new();
         public void AddListener(UnityAction<T> call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T arg) { foreach (var l in listeners.ToArray()) l(arg); }
     }
 }

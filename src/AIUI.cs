@@ -105,13 +105,15 @@ public class AIUI : MonoBehaviour
         });
 
         // Forces the toggle back off while the colour changer is selected; setting isOn re-enters
-        // this listener once with false, which leaves it off.
+        // this listener once with false, which leaves it off. On the other entries the choice is
+        // remembered for leaving the colour changer.
         ShowGeneratedPromptToggle.onValueChanged.AddListener((bool val) =>
         {
             if (aiUrlDropdown.value == 1)
             {
                 ShowGeneratedPromptToggle.isOn = false;
             }
+            else prevPromptVal = val;
         });
 
 
@@ -145,9 +147,9 @@ public class AIUI : MonoBehaviour
             // Ignores clicks while a multi-select request is pending; the single-target path never
             // sets this flag.
             if (generating) return;
-            // A clicked target always takes priority; with no target and multi-select off,
-            // DoTargetGenerate still runs.
-            if (lastRend || !multiSelectToggle.isOn)
+            // A clicked target always takes priority; with no target the whole multi-select path
+            // runs.
+            if (lastRend)
             {
                 DoTargetGenerate();
             }
@@ -255,6 +257,8 @@ public class AIUI : MonoBehaviour
             // One of the returned images is picked at random; an empty array makes this index 0
             // and the next line throws.
             int index = Random.Range(0, textures.Length);
+            // A failed request leaves a null entry, and the sprites are kept.
+            if (textures[index] == null) return;
             Texture2D texture = textures[index].texture;
 
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -485,6 +489,8 @@ public class AIUI : MonoBehaviour
     private void DoTargetGenerate()
     {
         SpriteRenderer rend = (lastRend as SpriteRenderer);
+        // Kept for the callback, which may run after Back or a new input has cleared the target.
+        string targetName = spriteName;
         GameObject obj = rend.gameObject;
         string type = obj.tag;
         PipelineRequester.LoadImageCallback callback = (TextureObject[] textures, string[] b64Strings) =>
@@ -498,6 +504,7 @@ public class AIUI : MonoBehaviour
                 ((int)aiInputData.resX, (int)aiInputData.resY)
             };
             int index = Random.Range(0, textures.Length);
+            if (textures[index] == null) return;
             Texture2D texture = textures[index].texture;
 
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -505,12 +512,11 @@ public class AIUI : MonoBehaviour
 
             //add the action
             //remove all numbers from sprite name
-            spriteName = spriteName.Replace("(Clone)", "").Trim();
-            string currentObjName = spriteName;
-            spriteName = Regex.Replace(spriteName, @"\d", "").Trim();
+            string currentObjName = targetName.Replace("(Clone)", "").Trim();
+            string poolName = Regex.Replace(currentObjName, @"\d", "").Trim();
             // Undo entries hold the sprite shown before the swap; the swap here is immediate,
             // unlike the batch path.
-            actions.Push(new AIActions() { poolName = spriteName, objectName = currentObjName, prevSprite = lastRend.sprite });
+            actions.Push(new AIActions() { poolName = poolName, objectName = currentObjName, prevSprite = rend.sprite });
 
             rend.sprite = sprite;
             outputImage.sprite = sprite;

@@ -42,7 +42,7 @@ public class AvatarAPIHandler : MonoBehaviour
         // With useCors the service URL is appended to the proxy prefix; ids are sent unescaped in
         // the query.
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar?id=" + avatarId;
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -64,7 +64,7 @@ public class AvatarAPIHandler : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("owner", ownerId);
         form.AddField("data", avatarData);
-        UnityWebRequest request = UnityWebRequest.Post(url, form);
+        using UnityWebRequest request = UnityWebRequest.Post(url, form);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -85,7 +85,7 @@ public class AvatarAPIHandler : MonoBehaviour
     public IEnumerator DeleteAvatar(string avatarId, System.Action<bool> callback)
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar?id=" + avatarId;
-        UnityWebRequest request = UnityWebRequest.Delete(url);
+        using UnityWebRequest request = UnityWebRequest.Delete(url);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -102,7 +102,7 @@ public class AvatarAPIHandler : MonoBehaviour
     public IEnumerator GetAvatarIds(System.Action<string> callback)
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar_ids";
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -121,7 +121,7 @@ public class AvatarAPIHandler : MonoBehaviour
     public IEnumerator GetAvatarIdsOf(string ownerId, System.Action<List<AvatarId>> callback)
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar_ids_of?owner=" + ownerId;
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)

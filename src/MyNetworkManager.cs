@@ -73,8 +73,7 @@ public class GameManager : NetworkManager {
                 string url = urlInput.text;
                 string _port = portInput.text;
                 urlInput.text = portInput.text = "";
-                if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(_port)) return;
-                ushort port = ushort.Parse(_port);
+                if (string.IsNullOrEmpty(url) || !ushort.TryParse(_port, out ushort port)) return;
                 Debug.Log("url: " + url + ", port: " + port);
                 wbTransport.port = port;
                 StartClient(new Uri(url));
@@ -92,7 +91,7 @@ public class GameManager : NetworkManager {
                     PlayFabClientAPI.LoginWithPlayFab(luts, result => {
                         Debug.Log("Logged in");
                     }, error => {
-                        Debug.Log("Error on login");
+                        Debug.Log("Error on login: " + error.GenerateErrorReport());
                     });
                 } catch (Exception e) {
                     Debug.Log(e.Message);
@@ -146,6 +145,7 @@ public class GameManager : NetworkManager {
     #region Chat
     public void OnChatMessage(NetworkConnectionToClient conn, ChatMessage msg)
     {
+        if (!conn.identity) return;
         msg.userName = conn.identity.GetComponent<Player>().displayName;
         NetworkServer.SendToAll(msg);
     }
@@ -200,6 +200,7 @@ public class GameManager : NetworkManager {
         });
     }
     private void OnCreateCharacter(NetworkConnectionToClient conn, CreateCharacterMessage msg) {
+        if (conn.identity) return;
         GameObject player = Instantiate(prefab, isGameServer ? WorldBuilder.getInstance.currentBiome.getRandomPosition() : spawnPositions[UnityEngine.Random.Range(0, spawnPositions.Length)].position, Quaternion.identity);
         NetworkServer.AddPlayerForConnection(conn, player);
         Player component = player.GetComponent<Player>();

@@ -283,12 +283,11 @@ public class PipelineRequester : MonoBehaviour
         for (int i = 0; i < input.Length; i++)
         {
             var web = new UnityEngine.Networking.UnityWebRequest(url, "POST");
-            // The JSON is built by concatenation, so input, prompts, split and req_type go in
-            // unescaped; a quote or backslash in any of them makes the body invalid. The floats
-            // use invariant culture so a comma decimal separator never appears. Seed is drawn from
-            // 1 to 999.
-            string jsonString = "{\"input\":{\"guidance_scale\":" + guidance_scale.ToString(CultureInfo.InvariantCulture) + ",\"input\":\"" + input[i] + "\",\"prompts\":\"" + prompts + "\",\"split\":\"" + split + 
-                "\",\"strength\":" + strength.ToString(CultureInfo.InvariantCulture) + ",\"req_type\":\"" + req_type + "\",\"width\":" + wH[i].Item2 + ",\"height\":" + wH[i].Item1 + ",\"seed\":" + UnityEngine.Random.Range(1, 1000) + "}}";
+            // The JSON is built by concatenation, with input, prompts, split and req_type written as
+            // escaped JSON strings. The floats use invariant culture so a comma decimal separator
+            // never appears. Seed is drawn from 1 to 999.
+            string jsonString = "{\"input\":{\"guidance_scale\":" + guidance_scale.ToString(CultureInfo.InvariantCulture) + ",\"input\":" + JsonConvert.ToString(input[i]) + ",\"prompts\":" + JsonConvert.ToString(prompts) + ",\"split\":" + JsonConvert.ToString(split) + 
+                ",\"strength\":" + strength.ToString(CultureInfo.InvariantCulture) + ",\"req_type\":" + JsonConvert.ToString(req_type) + ",\"width\":" + wH[i].Item2 + ",\"height\":" + wH[i].Item1 + ",\"seed\":" + UnityEngine.Random.Range(1, 1000) + "}}";
             byte[] jsonToSend = new System.Text.UTF8Encoding().GetBytes(jsonString);
             web.uploadHandler = new UnityEngine.Networking.UploadHandlerRaw(jsonToSend);
             web.downloadHandler = new UnityEngine.Networking.DownloadHandlerBuffer();
@@ -351,7 +350,7 @@ public class PipelineRequester : MonoBehaviour
         for (int i = 0; i < image.Length; i++)
         {
             var web = new UnityEngine.Networking.UnityWebRequest(url, "POST");
-            string jsonString = "{\"input\":{\"image\":\"" + image[i] + "\",\"object\":\"" + _object + "\",\"adjective\":\"" + adjective + "\"}}";
+            string jsonString = "{\"input\":{\"image\":" + JsonConvert.ToString(image[i]) + ",\"object\":" + JsonConvert.ToString(_object) + ",\"adjective\":" + JsonConvert.ToString(adjective) + "}}";
             byte[] jsonToSend = new System.Text.UTF8Encoding().GetBytes(jsonString);
             web.uploadHandler = new UnityEngine.Networking.UploadHandlerRaw(jsonToSend);
             web.downloadHandler = new UnityEngine.Networking.DownloadHandlerBuffer();
@@ -371,7 +370,7 @@ public class PipelineRequester : MonoBehaviour
                 if (!string.IsNullOrEmpty(root.output.remapped))
                 {
                     var web2 = new UnityEngine.Networking.UnityWebRequest(url2, "POST");
-                    string jsonString2 = "{\"input\":{\"image\":\"" + root.output.remapped + "\"}}";
+                    string jsonString2 = "{\"input\":{\"image\":" + JsonConvert.ToString(root.output.remapped) + "}}";
                     byte[] jsonToSend2 = new System.Text.UTF8Encoding().GetBytes(jsonString2);
                     web2.uploadHandler = new UnityEngine.Networking.UploadHandlerRaw(jsonToSend2);
                     web2.downloadHandler = new UnityEngine.Networking.DownloadHandlerBuffer();
@@ -404,9 +403,9 @@ public class PipelineRequester : MonoBehaviour
                             b64Strings[i] = root2.output.remapped;
                         }
                     }
+                    web2.Dispose();
                 }
             }
-            // web2 is not disposed here, only the first request.
             web.Dispose();
         }
 
@@ -452,9 +451,10 @@ public class PipelineRequester : MonoBehaviour
 
                 //regenerate specific object
                 var r = new (int, int)[1] { ((int)tuple.Item3, (int)tuple.Item4) };
-                // Only one texture is requested, so this picks index 0; a null result from a
-                // failed request throws here.
-                Texture2D tex = textures[UnityEngine.Random.Range(0, textures.Length)].texture;
+                // Only one texture is requested, so this picks index 0; a failed request leaves it
+                // null, and the sprites are kept.
+                Texture2D tex = textures[UnityEngine.Random.Range(0, textures.Length)]?.texture;
+                if (tex == null) return;
 
                 if (aiui)
                     aiui.AddAIAction(spriteName, tempSN, rends[0].sprite);
@@ -492,8 +492,8 @@ public class PipelineRequester : MonoBehaviour
     private IEnumerator GetDescriptionHandler(string url, string prompt, string adjective, GetDescriptionCallback callback)
     {
         var web = new UnityEngine.Networking.UnityWebRequest(url, "POST");
-        // The prompt is sent as "filename" and is not escaped, same as the other request bodies.
-        string jsonString = "{\"input\":{\"filename\":\"" + prompt + "\",\"adjective\":\"" + adjective + "\"}}";
+        // The prompt is sent as "filename", escaped like the other request bodies.
+        string jsonString = "{\"input\":{\"filename\":" + JsonConvert.ToString(prompt) + ",\"adjective\":" + JsonConvert.ToString(adjective) + "}}";
         Debug.Log("string: " + jsonString + " url: " + url);
         byte[] jsonToSend = new System.Text.UTF8Encoding().GetBytes(jsonString);
         web.uploadHandler = new UnityEngine.Networking.UploadHandlerRaw(jsonToSend);
@@ -504,12 +504,13 @@ public class PipelineRequester : MonoBehaviour
         if (web.result == UnityEngine.Networking.UnityWebRequest.Result.ProtocolError || web.responseCode != (long)HttpStatusCode.OK)
         {
             Debug.LogError(web.error);
+            // On failure the caller's prompt text is passed on, so callers always get a usable string.
+            prompt = adjective;
         }
         else
         {
             string _jsonResponseString = web.downloadHandler.text;
             DescRoot root = JsonConvert.DeserializeObject<DescRoot>(_jsonResponseString);
-            // On failure the original prompt is passed on, so callers always get a usable string.
             prompt = root.output.description;
         }
         web.Dispose();

@@ -35,7 +35,7 @@ public class AiTests : HostTest
     public void NextSkipsPoolsGeneratedByTheirButtonsAndKHidesAndShowsThem()
     {
         Scene();
-        Do("press buttonLocation/Rock");
+        Do("toggle ShowGeneratedPromptToggle off", "type promptInput a \"big\" \\one", "press buttonLocation/Rock");
         Assert.All(Props("Rock"), r => Assert.True(Generated(r)));
         Assert.False(Get<Button>("buttonLocation/Rock").enabled);
         Do("press nextButton", "press nextButton");
@@ -67,6 +67,15 @@ public class AiTests : HostTest
         EditingUI.getInstance.InitEditItemObjects();
         Engine.Settle();
         Assert.Contains(Host.Find("EditingUI").GetComponentsInChildren<EditItemObject>(true), i => i.spriteId == id && i.category == "custom");
+
+        // Back while the request is pending: the reply still lands on the target and can be undone.
+        var first = target.sprite;
+        Get<Button>("generateButton").onClick.Invoke();
+        Get<Button>("backButton").onClick.Invoke();
+        Engine.Settle();
+        Assert.NotSame(first, target.sprite);
+        Do("key b", "press mainPanel/undoButton");
+        Assert.Same(first, target.sprite);
     }
 
     [Fact]
@@ -74,7 +83,7 @@ public class AiTests : HostTest
     {
         Scene();
         Spawn(0, 1, 7.5f, 1f);
-        Do("toggle multiSelectToggle on", "key b", "choose inputImagesDropdown 1", "press generateButton");
+        Do("key b", "choose inputImagesDropdown 1", "press generateButton");
         var tree2s = Named("Tree2");
         var sprite = tree2s[0].sprite;
         Assert.All(tree2s, r => Assert.True(Generated(r)));
@@ -113,6 +122,15 @@ public class AiTests : HostTest
         Assert.All(Named("Tree1"), r => Assert.True(Generated(r)));
         Do("key b", "press mainPanel/undoButton");
         Assert.All(Named("Tree1"), r => Assert.Equal("Tree1", r.sprite.name));
+
+        // A failed request keeps the sprites and leaves Next working.
+        ConstantVars.CORS_URL = ServicesUrl + "down/";
+        PipelineRequester.getInstance.UpdateTextureForAllOfType("Tree1(Clone)");
+        Engine.Settle();
+        Assert.All(Named("Tree1"), r => Assert.Equal("Tree1", r.sprite.name));
+        ConstantVars.CORS_URL = ServicesUrl;
+        Do("press nextButton");
+        Assert.All(Named("Tree1"), r => Assert.True(Generated(r)));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.Linq;
 using DungeonProcGen;
+using Mirror;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
@@ -58,6 +59,16 @@ public class EditingTests : HostTest
     }
 
     [Fact]
+    public void WithNothingSelectedTheRandomPreviewIsWhatIsPlaced()
+    {
+        Scene();
+        Do("choose EditingUI/dropdown 1");
+        var preview = Host.Find("placerParent").transform.GetChild(0).name.Replace("(Clone)", "");
+        Do("click 7.5 1");
+        Assert.Equal(preview, Assert.Single(Map.props, p => p.loc.x == 7.5f).type);
+    }
+
+    [Fact]
     public void CustomSpriteItemsArePlacedWithTheirStoredSprite()
     {
         Scene();
@@ -70,6 +81,12 @@ public class EditingTests : HostTest
         var placed = Assert.Single(Object.FindObjectsOfType<Prop>(), p => p.name == "Custom(Clone)" && !p.transform.parent).GetComponent<SpriteRenderer>();
         Assert.Equal((24, 12), (placed.sprite.texture.width, placed.sprite.texture.height));
         Assert.Equal(id, Assert.Single(Map.props, p => p.loc.x == 7.5f).customSpriteId);
+
+        // A player's spawn is recorded with the sprite id it sent, whatever is selected here.
+        Do("press Tree2");
+        NetworkClient.localPlayer.GetComponent<SyncEditing>().SpawnProp(-1, -1, 8.5f, 1f, id, false);
+        Engine.Settle();
+        Assert.Equal(id, Assert.Single(Map.props, p => p.loc.x == 8.5f).customSpriteId);
     }
 
     [Fact]
@@ -100,7 +117,7 @@ public class EditingTests : HostTest
         Assert.Equal((LayerEditing.Tile, 0), (MouseEditor.getInstance.currentLayer, Get<TMP_Dropdown>("EditingUI/dropdown").value));
         Assert.Equal(new[] { "grass", "dirt", "water" }, Shown("EditingUI"));
         Do("press categoryContent/rock");
-        Assert.Equal(2, Get<TMP_Dropdown>("EditingUI/dropdown").value);
+        Assert.Equal((LayerEditing.Layer2, 2), (MouseEditor.getInstance.currentLayer, Get<TMP_Dropdown>("EditingUI/dropdown").value));
         Assert.Equal(new[] { "Rock1" }, Shown("EditingUI"));
     }
 

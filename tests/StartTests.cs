@@ -22,6 +22,7 @@ public class StartTests : HostTest
 
         string map = null;
         NetworkClient.RegisterHandler<MapMessage>(m => map = Utils.Unzip(m.mapArr));
+        NetworkClient.connection.identity = null; // as a second client's connection, with no player yet
         NetworkClient.Send(new CreateCharacterMessage { playfabId = "2", username = "second" });
         Assert.Equal(biome.GetMapJSON(), map);
     }

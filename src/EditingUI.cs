@@ -203,8 +203,8 @@ public class EditingUI : MonoBehaviour
         // Update layer di MouseEditor
         if (MouseEditor.getInstance)
         {
-            // Applied after the dropdown change, so a non-Tile category ends on the dropdown's layer.
-            MouseEditor.getInstance.SetEditingLayer(selectedCategory == "Tile" ? LayerEditing.Tile : LayerEditing.Layer1 + (dropdown.value - 1));
+            // Applied after the dropdown change, so every category ends on the dropdown's layer.
+            ChangeEditingLayerDropdown(dropdown.value);
         }
     }
 

@@ -31,8 +31,8 @@ public class GameManager : NetworkManager {
     
     ushort port = 8080;
 
-    string local_server__url = "ws://127.0.0.1";
-    string server_url = "wss://multiplayer.game.example/";
+    string localServerUrl = "ws://127.0.0.1";
+    string serverUrl = "wss://multiplayer.game.example/";
 
     bool testLocal = false;
     bool testAsHost = false;
@@ -65,15 +65,15 @@ public class GameManager : NetworkManager {
             if (clientType == ClientType.Editor && TestAssistant.getInstance.editorIsHost) testAsHost = true;
         }
         if (ArgumentReader.getInstance) port = ArgumentReader.getInstance.port;
-        local_server__url += ":" + port + "/";
+        localServerUrl += ":" + port + "/";
         if (!isHeadless && !testAsHost && isGameServer && useUI && ui) {
             // client
             ui.SetActive(true);
             connectButton.onClick.AddListener(() => {
                 string url = urlInput.text;
-                string _port = portInput.text;
+                string portText = portInput.text;
                 urlInput.text = portInput.text = "";
-                if (string.IsNullOrEmpty(url) || !ushort.TryParse(_port, out ushort port)) return;
+                if (string.IsNullOrEmpty(url) || !ushort.TryParse(portText, out ushort port)) return;
                 Debug.Log("url: " + url + ", port: " + port);
                 wbTransport.port = port;
                 StartClient(new Uri(url));
@@ -84,11 +84,11 @@ public class GameManager : NetworkManager {
             
             if (isGameServer) {
                 try {
-                    LoginWithPlayFabRequest luts = new LoginWithPlayFabRequest {
+                    LoginWithPlayFabRequest loginRequest = new LoginWithPlayFabRequest {
                         Username = serverUsername,
                         Password = serverPassword
                     };
-                    PlayFabClientAPI.LoginWithPlayFab(luts, result => {
+                    PlayFabClientAPI.LoginWithPlayFab(loginRequest, result => {
                         Debug.Log("Logged in");
                     }, error => {
                         Debug.Log("Error on login: " + error.GenerateErrorReport());
@@ -101,7 +101,7 @@ public class GameManager : NetworkManager {
             StartServer();
         } else {
             Debug.Log("making client");
-            StartClient(new Uri(testLocal ? local_server__url : server_url));
+            StartClient(new Uri(testLocal ? localServerUrl : serverUrl));
         }
     }
 
@@ -185,7 +185,7 @@ public class GameManager : NetworkManager {
         Debug.Log("Connected to server: " + NetworkClient.isConnected);
         NetworkClient.RegisterHandler<ChatMessage>(ChatManager.Instance.SetChatMessage);
         NetworkClient.RegisterHandler<TalkMessage>(VoiceManager.Instance.SetTalkMessage);
-        NetworkClient.RegisterHandler<MapMessage>(OnMappArr);
+        NetworkClient.RegisterHandler<MapMessage>(OnMapMessage);
         
         PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), (GetAccountInfoResult result) => {
             CreateCharacterMessage characterMessage = new CreateCharacterMessage {
@@ -194,7 +194,6 @@ public class GameManager : NetworkManager {
                 inventory = new int[5]
             };
             NetworkClient.Send(characterMessage);
-            return;
         }, (PlayFabError error) => {
             UnityEngine.Debug.LogError(error.GenerateErrorReport());
         });
@@ -215,7 +214,7 @@ public class GameManager : NetworkManager {
         }
     }
 
-    private void OnMappArr(MapMessage msg) {
+    private void OnMapMessage(MapMessage msg) {
         string mapJson = Utils.Unzip(msg.mapArr);
         if (isGameServer) {
             if (NetworkClient.active && !NetworkServer.active) {

@@ -236,24 +236,6 @@ public class AIUI : MonoBehaviour
             // Cleared first so the button works again even if the code below throws.
             generating = false;
 
-            var tempStuff = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(data.type);
-            // An unmatched name falls back to entry 0.
-            int dataSelect = 0;
-            for (int i = 0; i < tempStuff.names.Length; i++)
-            {
-                if (tempStuff.names[i] == data.name)
-                {
-                    dataSelect = i;
-                    break;
-                }
-            }
-
-            (string url, char aiType, float resX, float resY) aiInputData = (tempStuff.urls[dataSelect], tempStuff.aiTypes[dataSelect], tempStuff.resolutionsX[dataSelect], tempStuff.resolutionsY[dataSelect]);
-
-
-            (int x, int y)[] sizes = new (int x, int y)[] {
-                ((int)aiInputData.resX, (int)aiInputData.resY)
-            };
             // One of the returned images is picked at random; an empty array makes this index 0
             // and the next line throws.
             int index = Random.Range(0, textures.Length);
@@ -288,7 +270,7 @@ public class AIUI : MonoBehaviour
 
                     // The local player must already exist on the client; localPlayer being null
                     // throws here.
-                    SyncEditing syncEditing = NetworkClient.localPlayer.GetComponent<SyncEditing>().GetComponent<SyncEditing>();
+                    SyncEditing syncEditing = NetworkClient.localPlayer.GetComponent<SyncEditing>();
 
                     List<AIData> aiDataObjs = new List<AIData>();
                     //modify the transform of that sprite renderer
@@ -316,18 +298,19 @@ public class AIUI : MonoBehaviour
             }
         };
 
-        var d = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(data.type);
+        var inputsOfType = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(data.type);
+        // An unmatched name falls back to entry 0.
         int dataIndex = 0;
-        for (int i = 0; i < d.names.Length; i++)
+        for (int i = 0; i < inputsOfType.names.Length; i++)
         {
-            if (d.names[i] == data.name)
+            if (inputsOfType.names[i] == data.name)
             {
                 dataIndex = i;
                 break;
             }
         }
 
-        (string url, char aiType, float resX, float resY) inData = (d.urls[dataIndex], d.aiTypes[dataIndex], d.resolutionsX[dataIndex], d.resolutionsY[dataIndex]);
+        (string url, char aiType, float resX, float resY) inData = (inputsOfType.urls[dataIndex], inputsOfType.aiTypes[dataIndex], inputsOfType.resolutionsX[dataIndex], inputsOfType.resolutionsY[dataIndex]);
 
 
         (int x, int y)[] size = new (int x, int y)[] {
@@ -488,7 +471,7 @@ public class AIUI : MonoBehaviour
     /// </summary>
     private void DoTargetGenerate()
     {
-        SpriteRenderer rend = (lastRend as SpriteRenderer);
+        SpriteRenderer rend = lastRend;
         // Kept for the callback, which may run after Back or a new input has cleared the target.
         string targetName = spriteName;
         GameObject obj = rend.gameObject;
@@ -496,13 +479,6 @@ public class AIUI : MonoBehaviour
         PipelineRequester.LoadImageCallback callback = (TextureObject[] textures, string[] b64Strings) =>
         {
 
-            var d = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(type);
-            (string url, char aiType, float resX, float resY) aiInputData = (d.urls[0], d.aiTypes[0], d.resolutionsX[0], d.resolutionsY[0]);
-
-
-            (int x, int y)[] sizes = new (int x, int y)[] {
-                ((int)aiInputData.resX, (int)aiInputData.resY)
-            };
             int index = Random.Range(0, textures.Length);
             if (textures[index] == null) return;
             Texture2D texture = textures[index].texture;
@@ -526,11 +502,11 @@ public class AIUI : MonoBehaviour
             AIDB.getInstance.SaveSprite("1234", b64Strings[index], 1, sprite.texture.width, sprite.texture.height, (AIDB.SpriteId spriteId) =>
             {
 
-                SyncEditing syncEditing = NetworkClient.localPlayer.GetComponent<SyncEditing>().GetComponent<SyncEditing>();
+                SyncEditing syncEditing = NetworkClient.localPlayer.GetComponent<SyncEditing>();
 
                 List<AIData> aiDataObjs = new List<AIData>();
                 //modify the transform of that sprite renderer
-                string objLocName = ((SpriteRenderer)rend).gameObject.name.Replace("(Clone)", "").Trim();
+                string objLocName = rend.gameObject.name.Replace("(Clone)", "").Trim();
 
                 aiDataObjs.Add(new AIData
                 {
@@ -549,8 +525,8 @@ public class AIUI : MonoBehaviour
 
         };
 
-        var c = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(type);
-        (string url, char aiType, float resX, float resY) data = (c.urls[0], c.aiTypes[0], c.resolutionsX[0], c.resolutionsY[0]);
+        var inputsOfType = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(type);
+        (string url, char aiType, float resX, float resY) data = (inputsOfType.urls[0], inputsOfType.aiTypes[0], inputsOfType.resolutionsX[0], inputsOfType.resolutionsY[0]);
 
 
         (int x, int y)[] size = new (int x, int y)[] {

@@ -26,7 +26,7 @@ public class PipelineRequester : MonoBehaviour
     int poolsLength = -1;
     int currentPool = -1;
     bool generatingNow = false;
-    List<int> generatedIs = new List<int>();
+    List<int> generatedPools = new List<int>();
     public GameObject customPrefab;
 
     public static PipelineRequester getInstance;
@@ -69,9 +69,9 @@ public class PipelineRequester : MonoBehaviour
                 return "https://ai-prod.imagegen.example/predictions";
             else{
                 var url = aiui.getModelURL();
-                var randServ = string.IsNullOrEmpty(url) ? "https://ai-prod.imagegen.example/predictions" : url;
+                var modelUrl = string.IsNullOrEmpty(url) ? "https://ai-prod.imagegen.example/predictions" : url;
                 // The CORS proxy prefix is only added when a UI exists and its toggle is on.
-                return aiui.useCORS.isOn ? ConstantVars.CORS_URL + randServ : randServ;
+                return aiui.useCORS.isOn ? ConstantVars.CORS_URL + modelUrl : modelUrl;
             }
         }
     }
@@ -147,7 +147,7 @@ public class PipelineRequester : MonoBehaviour
                 {
                     if (generatingNow) return;
                     // Skips pools already generated through their own buttons.
-                    while (generatedIs.Contains(currentPool + 1))
+                    while (generatedPools.Contains(currentPool + 1))
                         currentPool++;
                     // poolsLength stays -1 until init runs in step-by-step mode, so Next does
                     // nothing before that, nor after the last pool.
@@ -170,7 +170,7 @@ public class PipelineRequester : MonoBehaviour
                     button.onClick.AddListener(()=>
                     {
                         // Records this pool so the Next sequence skips it later.
-                        generatedIs.Add(_i);
+                        generatedPools.Add(_i);
                         button.enabled = false;
                         objectPools[_i].GenerateTextures(!string.IsNullOrEmpty(input.text ) ?
                             input.text + " " + objectPools[_i].data.name : "");
@@ -205,8 +205,8 @@ public class PipelineRequester : MonoBehaviour
         // rewritten description when the toggle is on. It needs aiui and at least one sprite name.
         aiui.ShowGeneratedPrompt(spriteNames[0], prompts);
 
-        bool AreWeDoingMulti = aiui && aiui.isColourChangerOn();
-        if(AreWeDoingMulti)
+        bool useColourChanger = aiui && aiui.isColourChangerOn();
+        if(useColourChanger)
             StartCoroutine(GetColourChangeHandler(aiui.getModelURL(), remBgURL, spriteNames, input, type, prompts, wH, callback));
         else
         {
@@ -232,8 +232,8 @@ public class PipelineRequester : MonoBehaviour
         if (aiui && !aiui.aiIsEnabled())
             return;
 
-        bool AreWeDoingMulti = aiui && aiui.isColourChangerOn();
-        if (AreWeDoingMulti)
+        bool useColourChanger = aiui && aiui.isColourChangerOn();
+        if (useColourChanger)
             StartCoroutine(GetColourChangeHandler(aiui.getModelURL(), remBgURL, new string[1] { spriteNames }, new string[1] { input }, type, prompts, wH, callback));
         else
         {
@@ -300,8 +300,8 @@ public class PipelineRequester : MonoBehaviour
             }
             else
             {
-                string _jsonResponseString = web.downloadHandler.text;
-                SDRoot img = JsonConvert.DeserializeObject<SDRoot>(_jsonResponseString);
+                string jsonResponse = web.downloadHandler.text;
+                SDRoot img = JsonConvert.DeserializeObject<SDRoot>(jsonResponse);
                 if (img.output.file != null && img.output.file.Count > 0 && img.output.file[0].Count > 0)
                 {
                     string b64 = img.output.file[0][0];
@@ -363,8 +363,8 @@ public class PipelineRequester : MonoBehaviour
             }
             else
             {
-                string _jsonResponseString = web.downloadHandler.text;
-                ColourRoot root = JsonConvert.DeserializeObject<ColourRoot>(_jsonResponseString);
+                string jsonResponse = web.downloadHandler.text;
+                ColourRoot root = JsonConvert.DeserializeObject<ColourRoot>(jsonResponse);
                 // Background removal only runs on a recoloured image; if the recolour step returns
                 // nothing, this slot stays null.
                 if (!string.IsNullOrEmpty(root.output.remapped))
@@ -383,8 +383,8 @@ public class PipelineRequester : MonoBehaviour
                     }
                     else
                     {
-                        string _jsonResponseString2 = web2.downloadHandler.text;
-                        BGRemRoot root2 = JsonConvert.DeserializeObject<BGRemRoot>(_jsonResponseString2);
+                        string jsonResponse2 = web2.downloadHandler.text;
+                        BGRemRoot root2 = JsonConvert.DeserializeObject<BGRemRoot>(jsonResponse2);
                         if(!string.IsNullOrEmpty(root2.output.remapped))
                         {
                             string b64 = root2.output.remapped;
@@ -416,10 +416,10 @@ public class PipelineRequester : MonoBehaviour
 
     public void UpdateTextureForAllOfType(string spriteName)
     {
-        // Instance names like "Tree3(Clone)" become tempSN "Tree3" and spriteName "Tree", which
+        // Instance names like "Tree3(Clone)" become objectName "Tree3" and spriteName "Tree", which
         // must match the pool's data name.
         spriteName = spriteName.Replace("(Clone)", "").Trim();
-        string tempSN = spriteName;
+        string objectName = spriteName;
         spriteName = Regex.Replace(spriteName, @"\d", "").Trim();
 
         List<SpriteRenderer> rends = new List<SpriteRenderer>();
@@ -427,61 +427,46 @@ public class PipelineRequester : MonoBehaviour
         {
             // If more than one pool has this name, the last one found wins.
             if (spriteName == objectPools[j].data.name)
-                rends = objectPools[j].getObjectsOfName(tempSN);
+                rends = objectPools[j].getObjectsOfName(objectName);
         }
         
         if(rends.Count > 0)
         {
             string type = rends[0].tag;
-            LoadImageCallback texturesCallback = new LoadImageCallback((TextureObject[] textures, string[] b64Strings) =>
+            LoadImageCallback texturesCallback = (TextureObject[] textures, string[] b64Strings) =>
             {
-                //get individual values from input
-                var tmp = pipelineInfoData.getAllInputImages(type);
-                // Falls back to entry 0 when no input image has this exact name.
-                int objIndex = 0;
-                for(int i = 0; i < tmp.Item5.Length; i++)
-                {
-                    if(tmp.Item5[i] == tempSN)
-                    {
-                        objIndex = i;
-                        break;
-                    }
-                }
-                var tuple = new ValueTuple<string, char, float, float>(tmp.Item1[objIndex], tmp.Item2[objIndex], tmp.Item3[objIndex], tmp.Item4[objIndex]);
-
-                //regenerate specific object
-                var r = new (int, int)[1] { ((int)tuple.Item3, (int)tuple.Item4) };
                 // Only one texture is requested, so this picks index 0; a failed request leaves it
                 // null, and the sprites are kept.
                 Texture2D tex = textures[UnityEngine.Random.Range(0, textures.Length)]?.texture;
                 if (tex == null) return;
 
                 if (aiui)
-                    aiui.AddAIAction(spriteName, tempSN, rends[0].sprite);
+                    aiui.AddAIAction(spriteName, objectName, rends[0].sprite);
 
                 for (int j = 0; j < rends.Count; j++)
                     rends[j].sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-            });
+            };
 
             //get individual values from input
             var info   = pipelineInfoData.getAllInputImages(type);
+            // Falls back to entry 0 when no input image has this exact name.
             int objIdx = 0;
 
-            for (int i = 0; i < info.Item5.Length; i++)
+            for (int i = 0; i < info.names.Length; i++)
             {
-                if (info.Item5[i] == tempSN)
+                if (info.names[i] == objectName)
                 {
                     objIdx = i;
                     break;
                 }
             }
-            var inputs = new ValueTuple<string, char, float, float>(info.Item1[objIdx], info.Item2[objIdx], info.Item3[objIdx], info.Item4[objIdx]);
+            (string url, char aiType, float resX, float resY) inputs = (info.urls[objIdx], info.aiTypes[objIdx], info.resolutionsX[objIdx], info.resolutionsY[objIdx]);
 
             //regenerate a specific object
-            var sizes = new (int, int)[1] { ((int)inputs.Item3, (int)inputs.Item4) };
+            var sizes = new (int, int)[1] { ((int)inputs.resX, (int)inputs.resY) };
             // type (the tag) is passed as the sprite name, and the prompt is the user text plus
             // the tag.
-            LoadImage(type, inputs.Item1, sizes, getPromptText + " " + type, texturesCallback, type);
+            LoadImage(type, inputs.url, sizes, getPromptText + " " + type, texturesCallback, type);
         }
     }
 
@@ -509,8 +494,8 @@ public class PipelineRequester : MonoBehaviour
         }
         else
         {
-            string _jsonResponseString = web.downloadHandler.text;
-            DescRoot root = JsonConvert.DeserializeObject<DescRoot>(_jsonResponseString);
+            string jsonResponse = web.downloadHandler.text;
+            DescRoot root = JsonConvert.DeserializeObject<DescRoot>(jsonResponse);
             prompt = root.output.description;
         }
         web.Dispose();

@@ -17,9 +17,9 @@ public class SyncEditing : NetworkBehaviour
     {
         CmdDeleteTile(x, y);
     }
-    public void SpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    public void SpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        CmdSpawnProp(_i, _j, x, y, spriteId, addCollider);
+        CmdSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
     }
     public void DeleteProp(string name, float x, float y)
     {
@@ -44,16 +44,16 @@ public class SyncEditing : NetworkBehaviour
         if (SceneBiomeInfo.getInstance.get == SceneBiome.Forest)
             WorldBuilder.getInstance.currentBiome.SetTile(-1, x, y, false);
     }
-    void _SpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    void _SpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        ObjPoolData.ObjectToPool obj = PipelineRequester.getInstance.getSelectedObject(_i, _j);
+        ObjPoolData.ObjectToPool obj = PipelineRequester.getInstance.getSelectedObject(poolIndex, objectIndex);
         var go = Instantiate(obj.obj);
         go.transform.position = new Vector3(x, y, 0);
         go.layer = LayerMask.NameToLayer("Layer 1");
-        var chs = go.GetComponentsInChildren<Transform>();
-        for (int i = 0; i < chs.Length; i++)
+        var children = go.GetComponentsInChildren<Transform>();
+        for (int i = 0; i < children.Length; i++)
         {
-            chs[i].gameObject.layer = LayerMask.NameToLayer("Layer 1");
+            children[i].gameObject.layer = LayerMask.NameToLayer("Layer 1");
         }
         Collider2D col = go.GetComponent<Collider2D>();
         if (col && !col.isTrigger)
@@ -92,7 +92,7 @@ public class SyncEditing : NetworkBehaviour
     }
     void _EditAITexture(string data, string objName, string spriteId)
     {
-        List<AIData> _data = JsonConvert.DeserializeObject<List<AIData>>(data);
+        List<AIData> positions = JsonConvert.DeserializeObject<List<AIData>>(data);
         AIDB.getInstance.GetSpriteData(spriteId, (data) =>
         {
             string base64 = data.data;
@@ -100,10 +100,10 @@ public class SyncEditing : NetworkBehaviour
             byte[] bytes = System.Convert.FromBase64String(base64);
             Texture2D finalTexture = new Texture2D(data.width, data.height);
             finalTexture.LoadImage(bytes);
-            for (int i = 0; i < _data.Count; i++)
+            for (int i = 0; i < positions.Count; i++)
             {
-                WorldBuilder.getInstance.currentBiome.SetCustomSpriteId(objName, _data[i].x, _data[i].y, spriteId);
-                WorldBuilder.getInstance.currentBiome.SetPropSprite(objName, _data[i].x, _data[i].y,
+                WorldBuilder.getInstance.currentBiome.SetCustomSpriteId(objName, positions[i].x, positions[i].y, spriteId);
+                WorldBuilder.getInstance.currentBiome.SetPropSprite(objName, positions[i].x, positions[i].y,
                     Sprite.Create(finalTexture,
                     new Rect(0, 0, finalTexture.width, finalTexture.height),
                 new Vector2(0.5f, 0.5f)));
@@ -125,11 +125,11 @@ public class SyncEditing : NetworkBehaviour
             _DeleteTile(x, y);
     }
     [Command]
-    private void CmdSpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    private void CmdSpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        RpcSpawnProp(_i, _j, x, y, spriteId, addCollider);
+        RpcSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
         if (!NetworkClient.active)
-            _SpawnProp(_i, _j, x, y, spriteId, addCollider);
+            _SpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
     }
     [Command]
     private void CmdDeleteProp(string name, float x, float y)
@@ -156,9 +156,9 @@ public class SyncEditing : NetworkBehaviour
         _DeleteTile(x, y);
     }
     [ClientRpc]
-    private void RpcSpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    private void RpcSpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        _SpawnProp(_i, _j, x, y, spriteId, addCollider);
+        _SpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
     }
     [ClientRpc]
     private void RpcDeleteProp(string name, float x, float y)

@@ -49,10 +49,9 @@ public class Animal : MonoBehaviour
         if (!target) return;
 
 
-        Vector2 direction = new Vector2();
         // Normalized, so speed does not grow with distance and the Speed parameter reads 1 while
         // moving.
-        direction = target.position - transform.position;
+        Vector2 direction = target.position - transform.position;
         direction.Normalize();
 
         float distance = Vector2.Distance(target.position, transform.position);
@@ -77,10 +76,6 @@ public class Animal : MonoBehaviour
 
             // Moved in Update but scaled by the fixed step, so speed follows frame rate.
             rb.MovePosition(rb.position + direction * moveSpeed * Time.fixedDeltaTime);
-        }
-        else
-        {
-
         }
 
 

@@ -375,13 +375,10 @@ public class EditingUI : MonoBehaviour
             if (editItemObjects[i] != obj && editItemObjects[i].isProp == obj.isProp) editItemObjects[i].OnDeselect();
         }
 
-        // set placement data
-       var poolIndex = obj.poolIndex;
-       var objectIndex = obj.objectIndex;
         // send to editor
         if (obj.isProp)
         {
-                MouseEditor.getInstance.SelectObject(poolIndex, objectIndex);
+                MouseEditor.getInstance.SelectObject(obj.poolIndex, obj.objectIndex);
         }
         else{
                 MouseEditor.getInstance.SelectTile(obj.poolIndex);

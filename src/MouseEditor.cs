@@ -244,9 +244,10 @@ public class MouseEditor : MonoBehaviour
                 if (tempPlacer) {
                     (int poolId, int objectId) = EditingUI.getInstance.getSelectedItemIJ;
                     // A random preview is sent as the pool entry it was drawn from.
-                    for (int p = 0; poolId < 0 && p < PipelineRequester.getInstance.objectPools.Count; p++)
-                        if (System.Array.IndexOf(PipelineRequester.getInstance.objectPools[p].getObjects, toBePlaced) >= 0)
-                            (poolId, objectId) = (p, System.Array.IndexOf(PipelineRequester.getInstance.objectPools[p].getObjects, toBePlaced));
+                    for (int p = 0; poolId < 0 && p < PipelineRequester.getInstance.objectPools.Count; p++) {
+                        int index = System.Array.IndexOf(PipelineRequester.getInstance.objectPools[p].getObjects, toBePlaced);
+                        if (index >= 0) (poolId, objectId) = (p, index);
+                    }
                     NetworkClient.localPlayer.GetComponent<SyncEditing>().SpawnProp(poolId, objectId, tempPlacer.transform.position.x, tempPlacer.transform.position.y, EditingUI.getInstance.getSpriteId, addCollider);
                 }
             }
